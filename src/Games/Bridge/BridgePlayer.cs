@@ -285,6 +285,13 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 			}
 		}
 
+		// the card leaves the hand once played
+		internal void remove (int card)
+		{
+			cards [card] = false;
+			calcLengths ();
+		}
+
 		private int[] calcSPoints () //works out the high card points for each suit. The hand total is pts_by_suit[0..3]
 		{
 			//note: lengths array is not altered by this func!

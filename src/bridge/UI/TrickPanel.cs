@@ -166,8 +166,23 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			}
 		}
 
+		// The trick goes to the side of its winning seat, which leads the next one.
+		internal void BumpTrick()
+		{
+			int winner = Tricks[currentTrick].winning;
+			game.TricksWon[winner % 2]++;
+			if(++currentTrick < 13)
+				Tricks[currentTrick] = new Trick(winner);
+			UpdateText();
+			Invalidate();
+		}
+
 		internal void UpdateText()
 		{
+			//check if last trick was played
+			if(currentTrick >= 13)
+				Finish(3, "Click here to continue");
+
 			if(NextToPlay < 0)
 				return;
 
@@ -191,11 +206,6 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			}
 			if(currentTrick < 13 && Tricks[currentTrick].played == 4)
 				currentTrick++;
-
-			//check if last trick was played
-			if(currentTrick >= 13)
-				Finish(3, "Click here to continue");
-
 		}
 
 		#region Client-side displaying

@@ -61,7 +61,9 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			p.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top | AnchorStyles.Bottom;
 			p.Location = new Point(0, 0);
 			p.Size = new Size(this.ClientSize.Width, bottomPanel.Top);
+			p.Dock = DockStyle.Fill;
 			this.Controls.Add(p);
+			p.BringToFront();
 		}
 
 #region Windows Form Designer generated code
@@ -96,7 +98,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			this.start.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.World);
 			this.start.Location = new System.Drawing.Point(240, 0);
 			this.start.Name = "start";
-			this.start.Size = new System.Drawing.Size(60, 15);
+			this.start.Size = new System.Drawing.Size(60, 21);
 			this.start.TabIndex = 1;
 			this.start.Text = "Start";
 			this.start.Click += new System.EventHandler(this.StartClick);
@@ -255,7 +257,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			this.gameOwnerPanel.Controls.Add(this.label3);
 			this.gameOwnerPanel.Location = new System.Drawing.Point(4, 4);
 			this.gameOwnerPanel.Name = "gameOwnerPanel";
-			this.gameOwnerPanel.Size = new System.Drawing.Size(304, 16);
+			this.gameOwnerPanel.Size = new System.Drawing.Size(304, 22);
 			this.gameOwnerPanel.TabIndex = 19;
 			this.gameOwnerPanel.Visible = false;
 			// 
