@@ -26,21 +26,42 @@ namespace Bridge.Tests
         internal readonly List<BridgeGame> Games = new List<BridgeGame>();
         internal readonly List<ClientLobbyProxy> Members = new List<ClientLobbyProxy>();
         internal GameInfo Info;
+        // What would end the example's process: an exception that nothing caught, as in a pause's Invoke.
+        static readonly List<object> Uncaught = new List<object>();
+
+        static Table()
+        {
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) => Uncaught.Add(e.ExceptionObject);
+        }
 
         internal Table(params string[] names)
         {
+            Uncaught.Clear();
             foreach (string name in names)
             {
                 ClientLobbyProxy me = Server.Connect(name);
                 if (Info == null) Info = Server.CreateGame(me.MyID, name + "'s table");
                 else Server.JoinGame(me.MyID, Info.ID);
                 Members.Add(me);
-                Games.Add((BridgeGame)new BridgeGameType().CreateClientsideGame(me, Info));
+                BridgeGame game = (BridgeGame)new BridgeGameType().CreateClientsideGame(me, Info);
+                game.SetupForm.FormClosing += delegate(object sender, FormClosingEventArgs e)
+                {
+                    e.Cancel = true;
+                    game.SetupForm.Hide();
+                    Server.LeaveGame(me.MyID, Info.ID);
+                };
+                Games.Add(game);
             }
             Until(() => Games.All(g => g.state == GameState.Setup));
         }
 
         internal BridgeGame this[int i] { get { return Games[i]; } }
+
+        // The games of the members still in the game.
+        internal IEnumerable<BridgeGame> Present
+        {
+            get { return Games.Where(g => g.Lobby.MemberInGame(g.Lobby.MyID, Info.ID)); }
+        }
 
         // Pumps the UI thread until done() holds.
         internal static void Until(Func<bool> done, int seconds = 20)
@@ -48,6 +69,7 @@ namespace Bridge.Tests
             Stopwatch clock = Stopwatch.StartNew();
             while (!done())
             {
+                Assert.Empty(Uncaught);
                 if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException();
                 Application.DoEvents();
                 Thread.Sleep(2);
@@ -142,18 +164,22 @@ namespace Bridge.Tests
             return true;
         }
 
-        // Plays the hand out: each member plays when asked; then waits for the last trick everywhere.
+        // Plays the hand out: each member plays when asked, as a player would, a moment after the last
+        // card (the owner asks after a pause of 0.6 s); then waits for the last trick everywhere.
         internal void PlayHand()
         {
-            Until(() => Games.All(g => g.state == GameState.Playing));
+            Until(() => Present.All(g => g.state == GameState.Playing));
+            Stopwatch sinceCard = Stopwatch.StartNew();
+            int cards = -1;
             Until(() =>
             {
-                foreach (BridgeGame g in Games)
-                {
-                    int played = g.tp.Tricks[Math.Min(g.tp.currentTrick, 12)].played, trick = g.tp.currentTrick;
-                    if (PlayCard(g)) Until(() => g.tp.currentTrick != trick || g.tp.Tricks[trick].played != played);
-                }
-                return Games.All(g => Button(g.tp, "Click here to continue") != null);
+                int now = Games[0].tp.currentTrick * 4 + Games[0].tp.Tricks[Math.Min(Games[0].tp.currentTrick, 12)].played;
+                if (now != cards) sinceCard.Restart();
+                cards = now;
+                if (sinceCard.ElapsedMilliseconds > 700)
+                    foreach (BridgeGame g in Present)
+                        if (PlayCard(g)) sinceCard.Restart();
+                return Present.All(g => Button(g.tp, "Click here to continue") != null);
             }, 120);
             Settle(700);
         }

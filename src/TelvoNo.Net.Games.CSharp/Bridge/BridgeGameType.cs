@@ -177,6 +177,9 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                             case GameState.Bidding:
                                 bp.NextBid();
                                 break;
+                            case GameState.Playing:
+                                tp.NextPlay();
+                                break;
                         }
                     }
                     ((SetupForm)this.SetupForm).Update(game);

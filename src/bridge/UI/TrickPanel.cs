@@ -96,7 +96,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 				else
 				{
 					bb.AddParameter(ClientInfo.UintToBytes(BridgeCommands.RequestCard), 1);
-					bb.AddParameter(ClientInfo.IntToBytes(p.Player.ID), 1);
+					bb.AddParameter(ClientInfo.IntToBytes(pl.Player.ID), 1);
 					bb.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
 					game.Lobby.SendMessage(0x72720001u, bb.Read(0, bb.Length), 0);
 				}
