@@ -106,8 +106,7 @@ namespace Bridge.Tests
             t.Rig(2);
             t.Bid(0, "7NT");
             BridgeGame g = t[0];
-            Until(() => Button(g.bp, "Click here to proceed") != null);
-            Click(Button(g.bp, "Click here to proceed"));
+            t.Proceed();
             Until(() => g.state == GameState.Playing && g.tp.NextToPlay == 0 && g.dummy == g.Players[0]);  // West led; dummy is mine to play
             g.tp.Refresh();
             int led = g.tp.Tricks[0].suit;
@@ -131,8 +130,7 @@ namespace Bridge.Tests
             {
                 t.Rig(2);
                 t.Bid(0, "7NT");
-                Until(() => Button(g.bp, "Click here to proceed") != null);
-                Click(Button(g.bp, "Click here to proceed"));
+                t.Proceed();
                 t.PlayHand();
                 Click(Button(g.tp, "Click here to continue"));
                 Until(() => g.state == GameState.Debrief && g.dp.Visible);

@@ -24,7 +24,6 @@ namespace Bridge.Tests
         internal static readonly string[] SeatLabels = { "northLabel", "eastLabel", "southLabel", "westLabel" };
         internal readonly LobbyServer Server = new LobbyServer();
         internal readonly List<BridgeGame> Games = new List<BridgeGame>();
-        internal readonly List<ClientLobbyProxy> Members = new List<ClientLobbyProxy>();
         internal GameInfo Info;
         // What would end the example's process: an exception that nothing caught, as in a pause's Invoke.
         static readonly List<object> Uncaught = new List<object>();
@@ -42,7 +41,6 @@ namespace Bridge.Tests
                 ClientLobbyProxy me = Server.Connect(name);
                 if (Info == null) Info = Server.CreateGame(me.MyID, name + "'s table");
                 else Server.JoinGame(me.MyID, Info.ID);
-                Members.Add(me);
                 BridgeGame game = (BridgeGame)new BridgeGameType().CreateClientsideGame(me, Info);
                 game.SetupForm.FormClosing += delegate(object sender, FormClosingEventArgs e)
                 {
@@ -128,7 +126,7 @@ namespace Bridge.Tests
             {
                 Click(Find(Games[i], SeatButtons[seats[i]]));
                 int m = i;
-                Until(() => Games[0].GetSeat(Members[m].MyID) == seats[m]);
+                Until(() => Games[0].GetSeat(Games[m].Lobby.MyID) == seats[m]);
             }
             Click(Find(Games[0], "start"));
             Until(() => Games.All(g => g.state == GameState.Bidding && g.Players[0].cards.Count(c => c) == 13));
@@ -150,6 +148,13 @@ namespace Bridge.Tests
             BridgeGame g = Games[member];
             Until(() => Button(g.bp, bid) != null && Button(g.bp, bid).Enabled);
             Click(Button(g.bp, bid));
+        }
+
+        // The owner opens the play once the auction is over.
+        internal void Proceed()
+        {
+            Until(() => Button(Games[0].bp, "Click here to proceed") != null);
+            Click(Button(Games[0].bp, "Click here to proceed"));
         }
 
         // Clicks a card that the game underlines for its member, if it is their turn.

@@ -78,8 +78,7 @@ namespace Bridge.Tests
             t.Rig(2);
             t.Bid(1, "7NT");
             t.Bid(0, "Pass");
-            Until(() => Button(t[0].bp, "Click here to proceed") != null);
-            Click(Button(t[0].bp, "Click here to proceed"));
+            t.Proceed();
             Until(() => t.Games.All(g => g.state == GameState.Playing && g.tp.NextToPlay == 0 && g.dummy == g.Players[0]));
             Until(() => Prompt(t[0].tp) == "Waiting for Bob...");
             Assert.StartsWith("AI Hint", Prompt(t[1].tp));
@@ -114,8 +113,7 @@ namespace Bridge.Tests
             t.SitAndStart(1, 2);
             t.Bid(1, "7NT");
             t.Bid(0, "Pass");
-            Until(() => Button(t[0].bp, "Click here to proceed") != null);
-            Click(Button(t[0].bp, "Click here to proceed"));
+            t.Proceed();
             Until(() => t[0].state == GameState.Playing && t[0].tp.NextToPlay == 0 && Prompt(t[0].tp) == "Waiting for Bob...");
             Settle(700);  // the owner has asked Bob for dummy's card
             t[1].SetupForm.Close();
