@@ -75,6 +75,7 @@ namespace Bridge.Tests
             Assert.False(bp.CanBid(OneD));
             bp.DoBid(1, Dbl);  // West
             Assert.False(bp.CanBid(Dbl));
+            Assert.True(bp.CanBid(Redbl));  // North may redouble the double of his partner's bid
             bp.DoBid(2, Pass);  // North
             Assert.False(bp.CanBid(Redbl));  // East may not redouble his partner's double
             bp.DoBid(3, Pass);
@@ -107,6 +108,8 @@ namespace Bridge.Tests
             foreach (int[] seatCard in new[] { new[] { 3, fiveS }, new[] { 0, kingS }, new[] { 1, twoH }, new[] { 2, aceS },
                 new[] { 1, threeC }, new[] { 2, twoD }, new[] { 3, fiveC }, new[] { 0, fourC } })
                 g.Players[seatCard[0]].cards[seatCard[1]] = true;
+            Assert.True(g.Players[2].i_have_winner(3));  // South holds the top spade left, the ace
+            Assert.False(g.Players[0].i_have_winner(3));
             g.declarer = 2;
             g.trumps = 2;
             g.tp.Clear();

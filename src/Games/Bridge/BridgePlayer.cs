@@ -402,7 +402,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 		{
 			int winnercard = -1;
 			for (int i = suit * 13 + 12; i >= suit * 13; i--) {
-				if (!cardsgone [i] && !cards [i]) {
+				if (!cardsgone [i]) {
 					winnercard = i;
 					break;
 				}

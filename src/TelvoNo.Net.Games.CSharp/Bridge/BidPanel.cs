@@ -288,7 +288,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             if (bid == 0) return true;
             if (bid < 3)
                 return ((highest > 0) && (doublestate == bid - 1)
-                    && ((bidNo < 2) || (bids[bidNo - 2] <= bids[bidNo - 1])));
+                    && ((bidNo < 2) || (bids[bidNo - 2] == 0) || (bids[bidNo - 1] != 0)));
             return bid > highest;
         }
 
