@@ -127,7 +127,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
             if (value == x) return;
             if (x != -1)
                 if (OwnsGame) DoSetSeat(x, null);
-                else SendToGameOwner(1920139264u, new byte[0], 0);
+                else SendToGameOwner(BridgeCommands.StandUp, new byte[0], 0);
             if (value != -1)
                 if (OwnsGame)
                 {
@@ -135,7 +135,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                         DoSetSeat(value, lobby.Member(id));
                 }
                 else
-                    SendToGameOwner(1920139265u, ClientInfo.IntToBytes(value), 1);
+                    SendToGameOwner(BridgeCommands.SitDown, ClientInfo.IntToBytes(value), 1);
 
         }
         internal int MySeat
@@ -211,13 +211,13 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                         DoParseGameToken(key, p);
                     }
                     break;
-                case 1920139264u:
+                case BridgeCommands.StandUp:
                     if (!OwnsGame) break; //must be owner to do this
                     int memid = ClientInfo.GetInt(data.GetParameter(ref datapos).content, 0, 4);
                     int slot = GetSeat(memid);
                     DoSetSeat(slot, null);
                     break;
-                case 1920139265u:
+                case BridgeCommands.SitDown:
                     if (!OwnsGame) break; //must be owner to do this
                     memid = ClientInfo.GetInt(data.GetParameter(ref datapos).content, 0, 4);
                     int seat = ClientInfo.GetInt(data.GetParameter(ref datapos).content, 0, 4);
@@ -227,12 +227,12 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                         if ((Players[seat] == null) || (Players[seat].Player == null)) 
                             DoSetSeat(seat, lobby.Member(memid));
                     break;
-                case 1920139266u:
+                case BridgeCommands.RequestBid:
                     bp.DoButtons(true);
                     bp.UpdateText();
                     bp.Invalidate();
                     break;
-                case 1920139267u:
+                case BridgeCommands.Bid:
                     int bidPos = ClientInfo.GetInt(data.GetParameter(ref datapos).content, 0, 4);
                     int bidVal = ClientInfo.GetInt(data.GetParameter(ref datapos).content, 0, 4);
                     bp.DoBid(bidPos, bidVal);
@@ -240,12 +240,12 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                     Console.WriteLine("Bid at " + bidPos + " of " + BidPanel.bidnames[bidVal]);
                     if (OwnsGame) bp.NextBid();
                     break;
-                case 1920139268u:
+                case BridgeCommands.RequestCard:
                     tp.UpdateText();
                     tp.Invalidate();
                     break;
 
-                case 1920139269u:
+                case BridgeCommands.PlayCard:
                     int trickPos = ClientInfo.GetInt(data.GetParameter(ref datapos).content, 0, 4);
                     int cardVal = ClientInfo.GetInt(data.GetParameter(ref datapos).content, 0, 4);
                     try

@@ -214,7 +214,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             }
             else //send a packet to whomever is playing this position to make a bid
             {
-                b.AddParameter(ClientInfo.UintToBytes(1920139266u), 1);
+                b.AddParameter(ClientInfo.UintToBytes(BridgeCommands.RequestBid), 1);
                 b.AddParameter(ClientInfo.IntToBytes(game.Players[setplayer].Player.ID), 1);
                 b.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
                 game.Lobby.SendMessage(1920073729u, b.Read(0, b.Length), 0);
@@ -244,7 +244,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             System.Console.WriteLine("Submitted bid " + bid + " at " + posn);
             if (bid > 2 && bid < highest) bid = 0;
             ByteBuilder b = new ByteBuilder();
-            b.AddParameter(ClientInfo.UintToBytes(1920139267u), 1);
+            b.AddParameter(ClientInfo.UintToBytes(BridgeCommands.Bid), 1);
             b.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
             b.AddParameter(ClientInfo.IntToBytes(posn), 1);
             b.AddParameter(ClientInfo.IntToBytes(bid), 1);
