@@ -59,7 +59,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                         {
                             b.AddParameter(ClientInfo.IntToBytes(game.ID), 1);
                             b.AddParameter(ClientInfo.UintToBytes(game.Flags & ~4u), 2);
-                            lobby.SendMessage(1920086025u, b.Read(0, b.Length), 0);
+                            lobby.SendMessage(0x72723009u, b.Read(0, b.Length), 0);
                         }
                         for (int i = 0; i < 4; i++) Players[i].clear();
                         Score.clear();
@@ -155,7 +155,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
             switch (code)
             {
 
-                case 1920114688u:  //player left game
+                case 0x7272A000u:  //player left game
                     //make sure they are removed
                     bool reset = false;
                     for (int i = 0; i < 4; i++)
@@ -163,11 +163,11 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                             && !lobby.MemberInGame(Players[i].Player.ID, game.ID))
                         {
                             ByteBuilder b = new ByteBuilder();
-                            b.AddParameter(ClientInfo.UintToBytes(1920118781u), 1);
+                            b.AddParameter(ClientInfo.UintToBytes(0x7272AFFDu), 1);
                             b.AddParameter(ClientInfo.IntToBytes(game.ID), 1);
                             b.AddParameter(System.Text.Encoding.UTF8.GetBytes(Players[i].Player.DisplayName + " left the game"), 1);
                             Players[i].Player = null; //have to remove the player first, so no loop
-                            base.Lobby.SendMessage(1920073731u, b.Read(0, b.Length), 0);
+                            base.Lobby.SendMessage(0x72720003u, b.Read(0, b.Length), 0);
                             reset = true;
                         }
                     if (reset && OwnsGame)
@@ -184,17 +184,17 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                     }
                     ((SetupForm)this.SetupForm).Update(game);
                     break;
-                case 1920114689u:
+                case 0x7272A001u:
                     ((SetupForm)this.SetupForm).Update(game);
                     break;
-                case 1920114690u:
+                case 0x7272A002u:
                     ((SetupForm)this.SetupForm).Chat.AddLine(Color.White, "The game owner wishes to start the game");
                     break;
-                case 1920118781u:
+                case 0x7272AFFDu:
                     string comment = System.Text.Encoding.UTF8.GetString(data.GetParameter(ref datapos).content);
                     ((SetupForm)this.SetupForm).Chat.AddLine(Color.White, comment);
                     break;
-                case 1920122880u:
+                case 0x7272C000u:
                     while (datapos < data.Length)
                     {
                         data.GetParameter(ref datapos);
@@ -202,8 +202,8 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                     }
                     break;
 
-                case 1920131077u:
-                case 1920131078u:
+                case 0x7272E005u:
+                case 0x7272E006u:
                     while (datapos < data.Length)
                     {
                         string key = System.Text.Encoding.UTF8.GetString(data.GetParameter(ref datapos).content);
@@ -378,20 +378,20 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                 b.AddParameter(Encoding.UTF8.GetBytes("dealer"), 3);
                 b.AddParameter(Encoding.UTF8.GetBytes("autofill"), 3);
                 b.AddParameter(Encoding.UTF8.GetBytes("state"), 3);
-                lobby.SendMessage(1920131078u, b.Read(0, b.Length), 0);
+                lobby.SendMessage(0x7272E006u, b.Read(0, b.Length), 0);
             }
             b.Clear();
             
             b.AddParameter(ClientInfo.IntToBytes(Lobby.MyID), 1);
             b.AddParameter(ClientInfo.IntToBytes(game.ID), 1);
             b.AddParameter(ClientInfo.UintToBytes(Game.PlayerFlags[Lobby.MemberIndexInGame(Lobby.MyID, Game.ID)] | 1u), 2);
-            lobby.SendMessage(1920086018u, b.Read(0, b.Length), 0);
+            lobby.SendMessage(0x72723002u, b.Read(0, b.Length), 0);
 
             b.Clear();
-            b.AddParameter(ClientInfo.UintToBytes(1920118781u), 1);
+            b.AddParameter(ClientInfo.UintToBytes(0x7272AFFDu), 1);
             b.AddParameter(ClientInfo.IntToBytes(game.ID), 1);
             b.AddParameter(Encoding.UTF8.GetBytes(Lobby.Me.DisplayName + " joined the game"), 1);
-            Lobby.SendMessage(1920073731u, b.Read(0, b.Length), 0);
+            Lobby.SendMessage(0x72720003u, b.Read(0, b.Length), 0);
             SetupForm.Show();
         }
 

@@ -149,10 +149,10 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             {
                 if (highest == 0)
                 {
-                    b.AddParameter(ClientInfo.UintToBytes(1920118781u), 1);
+                    b.AddParameter(ClientInfo.UintToBytes(0x7272AFFDu), 1);
                     b.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
                     b.AddParameter(Encoding.UTF8.GetBytes("Everyone passed, redealing"), 1);
-                    game.Lobby.SendMessage(1920073731u, b.Read(0, b.Length), 0);
+                    game.Lobby.SendMessage(0x72720003u, b.Read(0, b.Length), 0);
                     DoButtons(false); //just in case...
                     game.SetData("state", (int)GameState.Bidding, false, 1);
                     return;
@@ -172,10 +172,10 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
                         }
                     if (declarer == -1)
                     {
-                        b.AddParameter(ClientInfo.UintToBytes(1920118781u), 1);
+                        b.AddParameter(ClientInfo.UintToBytes(0x7272AFFDu), 1);
                         b.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
                         b.AddParameter(Encoding.UTF8.GetBytes("No declarer found in suit " + Constants.suits[targetsuit] + "!"), 1);
-                        game.Lobby.SendMessage(1920073731u, b.Read(0, b.Length), 0);
+                        game.Lobby.SendMessage(0x72720003u, b.Read(0, b.Length), 0);
                         Finished(0, "No bids could be found!", "Click here to return to the setup screen");
                     }
                     else Finished(2, "The auction is over; " + game.GetPlayerName(declarer) + " is declarer", "Click here to proceed");
@@ -217,7 +217,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
                 b.AddParameter(ClientInfo.UintToBytes(BridgeCommands.RequestBid), 1);
                 b.AddParameter(ClientInfo.IntToBytes(game.Players[setplayer].Player.ID), 1);
                 b.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
-                game.Lobby.SendMessage(1920073729u, b.Read(0, b.Length), 0);
+                game.Lobby.SendMessage(0x72720001u, b.Read(0, b.Length), 0);
 
                 DoButtons(false);
             }
@@ -248,7 +248,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             b.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
             b.AddParameter(ClientInfo.IntToBytes(posn), 1);
             b.AddParameter(ClientInfo.IntToBytes(bid), 1);
-            game.Lobby.SendMessage(1920073731u, b.Read(0, b.Length), 0);
+            game.Lobby.SendMessage(0x72720003u, b.Read(0, b.Length), 0);
             
         }
 
