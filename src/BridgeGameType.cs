@@ -368,7 +368,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                 Score.clear();
                 for (int i = 0; i < 4; i++) this.SetData("p " + i, 0);
                 this.SetData("dealer", 0);
-                this.SetData("state", 0);
+                this.SetData("state", (int)GameState.Setup);
                 this.SetData("autofill", 1);
             }                
             else

@@ -176,9 +176,9 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
                         b.AddParameter(ClientInfo.IntToBytes(game.Game.ID), 1);
                         b.AddParameter(Encoding.UTF8.GetBytes("No declarer found in suit " + Constants.suits[targetsuit] + "!"), 1);
                         game.Lobby.SendMessage(0x72720003u, b.Read(0, b.Length), 0);
-                        Finished(0, "No bids could be found!", "Click here to return to the setup screen");
+                        Finished((int)GameState.Setup, "No bids could be found!", "Click here to return to the setup screen");
                     }
-                    else Finished(2, "The auction is over; " + game.GetPlayerName(declarer) + " is declarer", "Click here to proceed");
+                    else Finished((int)GameState.Playing, "The auction is over; " + game.GetPlayerName(declarer) + " is declarer", "Click here to proceed");
                     Invalidate();
                     return;
                 }

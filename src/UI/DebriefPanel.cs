@@ -26,11 +26,11 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI {
         internal void Clear() {
             if (game.Score.gameover) {
                 next.Text = "Start a new game";
-                next.Tag = 0;
+                next.Tag = (int)GameState.Setup;
             }
             else {
                 next.Text = "Go to the next round";
-                next.Tag = 1;
+                next.Tag = (int)GameState.Bidding;
             }
         }
 

@@ -359,7 +359,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 
 		private void ChatEntryKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if ( e.KeyValue == 13 ) {
+			if ( e.KeyCode == Keys.Enter ) {
 				game.Lobby.DoChat(2, chatEntry.Text, game.Game.ID);
 				chatEntry.Text = "";
 			}

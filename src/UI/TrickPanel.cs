@@ -181,7 +181,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 		{
 			//check if last trick was played
 			if(currentTrick >= 13)
-				Finish(3, "Click here to continue");
+				Finish((int)GameState.Debrief, "Click here to continue");
 
 			if(NextToPlay < 0)
 				return;
