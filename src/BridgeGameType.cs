@@ -252,7 +252,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
                     {
                         tp.DoCard(trickPos, cardVal);
                         tp.Invalidate();
-                        Console.WriteLine("Card at " + trickPos + ": " + BridgePlayer.formatCard((int)cardVal));
+                        Console.WriteLine("Card at " + trickPos + ": " + BridgePlayer.formatCard(cardVal));
                         // wait 0.6 s, then play next card
                         if (OwnsGame) Pauser.RunAfterPause(tp, tp.NextPlay, 600);
                     }

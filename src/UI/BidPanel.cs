@@ -66,12 +66,11 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             fsmall = new Font("Arial", h * 0.2f);
 
             for (int i = 0; i < 3; i++) buttons[i].Location = new Point(ox + i * w, 0);
-            int tmp;
             for (int i = 3; i < 38; i++)
             {
-                tmp = (i + 2) % 5; //right X offset by 5 squares
-                int j = (i + 2) / 5;
-                buttons[i].Location = new Point(ox + tmp * w, j * h);
+                int column = (i + 2) % 5; //right X offset by 5 squares
+                int row = (i + 2) / 5;
+                buttons[i].Location = new Point(ox + column * w, row * h);
             }
 
             for (int i = 0; i < 38; i++)
@@ -209,7 +208,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             else
             if (game.Players[setplayer].Player.ID == game.Lobby.MyID) //send a UI
             {
-                Bid bidmsg = game.Players[setplayer].GetAIBid(this, bidNo);
+                game.Players[setplayer].GetAIBid(this, bidNo);
                 DoButtons(true);
             }
             else //send a packet to whomever is playing this position to make a bid

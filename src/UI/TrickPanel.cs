@@ -74,19 +74,19 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 
 				if(pl.Player == null)
 				{
-					int x;
+					int card;
 					try
 					{
-						Card temp = pl.GetCard(Tricks[currentTrick], p);
-						Console.WriteLine("Chose " + BridgePlayer.formatCard(temp.Value) + " because " + temp.Message);
-						x = temp.Value;
+						Card choice = pl.GetCard(Tricks[currentTrick], p);
+						Console.WriteLine("Chose " + BridgePlayer.formatCard(choice.Value) + " because " + choice.Message);
+						card = choice.Value;
 					}
 					catch(Exception ex)
 					{
-						x = 0;
+						card = 0;
 						Console.WriteLine("wtf ... " + ex);
 					}
-					SubmitCard(Tricks[currentTrick].played, x);
+					SubmitCard(Tricks[currentTrick].played, card);
 				}
 				else if(pl.Player.ID == game.Lobby.MyID)
 				{
@@ -122,8 +122,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			if(posn != Tricks[currentTrick].played)
 				game.DoWarning("OOS (DoCard): posn(" + posn + ") != tpos(" + Tricks[currentTrick].played + ")");
 
-			int p = (Tricks[currentTrick].leader + posn) % 4,
-				c;
+			int p = (Tricks[currentTrick].leader + posn) % 4;
 
 			if(!game.Players[p].cards[card])
 				game.DoWarning("Attempt to play bad card! (" + posn + "/" + BridgePlayer.formatCard(card) + ")");
@@ -133,7 +132,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			{
 				game.Players[p].remove(card);
 
-				for(c = 0; c < 4; c++)
+				for(int c = 0; c < 4; c++)
 					game.Players[c].cardsgone[card] = true;
 
 				Tricks[currentTrick].cards[posn] = card;
@@ -193,14 +192,14 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 			else
 				pl = bp;
 
-			Card g = pl.GetCard(Tricks[currentTrick], bp);
+			Card hint = pl.GetCard(Tricks[currentTrick], bp);
 
 			if(pl.Player == null)
 				cardMsg = ("AI playing from " + Constants.seats[NextToPlay]);
 			else
 			{
 				if(pl.Player.ID == game.Lobby.MyID)
-					Console.WriteLine(cardMsg = ("AI Hint – " + BridgePlayer.formatCard(g.Value) + ": " + g.Message));
+					Console.WriteLine(cardMsg = ("AI Hint – " + BridgePlayer.formatCard(hint.Value) + ": " + hint.Message));
 				else
 					cardMsg = ("Waiting for " + pl.Player.DisplayName + "...");
 			}
