@@ -192,13 +192,13 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 				if (b.bids [posn - 4] > 2) suits_shown [BidPanel.getSuit (b.bids [posn - 4])] = true;
 				else return new Bid (0, "");
 				if (b.highest == b.bids [posn - 4]) return new Bid (0, "Partner passed, so let the double be (and hope!)");
-				int rr;
-				if (b.bids [posn - 4] == 0) rr = 0;
+				int partner_shown;
+				if (b.bids [posn - 4] == 0) partner_shown = 0;
 				else {
-					rr = ai.points_responder + (b.bids [posn - 2] - b.bids [posn - 4]) / 5 * ai.jump_bid;
-					if (BidPanel.getSuit (b.bids [posn - 2]) != BidPanel.getSuit (b.bids [posn - 4])) rr += ai.responder_newsuit_pts_plus_len - ai.responder_newsuit_minlen;
+					partner_shown = ai.points_responder + (b.bids [posn - 2] - b.bids [posn - 4]) / 5 * ai.jump_bid;
+					if (BidPanel.getSuit (b.bids [posn - 2]) != BidPanel.getSuit (b.bids [posn - 4])) partner_shown += ai.responder_newsuit_pts_plus_len - ai.responder_newsuit_minlen;
 				}
-				if (rr > partner_points) partner_points = rr;
+				if (partner_shown > partner_points) partner_points = partner_shown;
 				int max_level = 1 + (points + partner_points - ai.pair_points) / ai.pair_points_per_level;
 				game.DebugLog (2, "Continuing, partner has " + partner_points + " pts, I have " + points + " pts. Max level is " + max_level);
 				if (b.highest >= 8 && points + partner_points < ai.pair_points + ai.pair_points_per_level) return new Bid (0, "Not enough points to keep bidding");
@@ -222,8 +222,8 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 				}
 				else if (BidPanel.getSuit (b.bids [posn - 2]) == 4) {
 					if (BidPanel.getLevel (b.bids [posn - 2]) >= GetGameBid (4)) return new Bid (0, BidPanel.getLevel (b.bids [posn - 2]) + "NT is already game");
-					int nb = (2 + (b.highest + 3) / 5 * 5);
-					if (BidPanel.getLevel (nb) <= max_level) return new Bid (nb, "Raise in NT");
+					int nt_bid = (2 + (b.highest + 3) / 5 * 5);
+					if (BidPanel.getLevel (nt_bid) <= max_level) return new Bid (nt_bid, "Raise in NT");
 					bidwhydontyou = "Can't raise in NT, level is too high";
 				}
 				else {
@@ -244,7 +244,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 			return new Bid (0, bidwhydontyou);
 		}
 
-		internal int GetGameBid (int suit) //suit counts as the position in the constant - 0=S, 1=H, 2=D, 3=C, 4=NT.
+		internal int GetGameBid (int suit) //suit counts as the position in the constant - 0=C, 1=D, 2=H, 3=S, 4=NT.
 		{
 			if (game.Score.new_game) return Constants.game_bid [suit];
 			int pts=game.Score.Teams[posn%2].BelowLine + Score.points_tricks[suit];
@@ -495,11 +495,9 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 			int cardsOut = cards_out_there_in_suit (suit, true);
 			BridgePlayer other = OtherPlayer (this, p, game.dummy);
 			if (other.voids [suit]) return cardsOut; // we're screwed!
-			const int multVal = 5;
-			const int divVal = 10;
-			int mulVal = cardsOut * multVal;
-			if (mulVal <= 10 && mulVal > 3) return 1;
-			return mulVal / divVal;
+			int tenths = cardsOut * 5; // half the cards out, in tenths of a card
+			if (tenths <= 10 && tenths > 3) return 1;
+			return tenths / 10;
 		}
 
 		public static int suit_of (int card)
@@ -540,8 +538,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 			if (game.declarer % 2 == p.posn % 2) bidlevel = BidPanel.getLevel (game.contract.bid) + 6;
 			else bidlevel = 14 - BidPanel.getLevel (game.contract.bid) - 6;
 			mytricks = game.TricksWon [p.posn % 2];
-			string tmp="short: " + Constants.suits[p.shortest_suit] + "; long: " + Constants.suits[p.longest_suit] + "; trumps: " + Constants.suits[p.game.trumps] + "; trick suit = " + t.suit + "; tricks won " + mytricks + "/" + bidlevel;
-			game.DebugLog (99, tmp);
+			game.DebugLog (99, "short: " + Constants.suits[p.shortest_suit] + "; long: " + Constants.suits[p.longest_suit] + "; trumps: " + Constants.suits[p.game.trumps] + "; trick suit = " + t.suit + "; tricks won " + mytricks + "/" + bidlevel);
 			if (t.suit == -1) {
 				if (game.trumps < 4 && p.CanSeePartner && rng.Next(100)<ai.run_trumps && cards_opponents_in_suit_H(game.trumps)>0 && p.lengths[game.trumps]>0 && p.lengths[game.trumps]+p.opposite.lengths[game.trumps]>1)
 					if (cards_opponents_in_suit_L(game.trumps)<p.lengths[game.trumps]*2 || cards_opponents_in_suit_L(game.trumps)<p.opposite.lengths[game.trumps]*2) {
