@@ -67,18 +67,18 @@ namespace TelvoNo.GameClient.GameTypes.Bridge {
         public const int EW = 1;
 
         public Score(BridgeGame bg) {
-            Teams[0] = new TeamScore();
-            Teams[1] = new TeamScore();
+            Teams[NS] = new TeamScore();
+            Teams[EW] = new TeamScore();
             game = bg;
         }
         public void clear() {
-            Teams[0].clear();
-            Teams[1].clear();
+            Teams[NS].clear();
+            Teams[EW].clear();
             gameover = false;
         }
         private void newGame() {
-            Teams[0].newGame();
-            Teams[1].newGame();
+            Teams[NS].newGame();
+            Teams[EW].newGame();
             new_game = false;
         }
         public void addScore(int side, int contract, int tricks, int doubleinx) {
@@ -113,7 +113,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge {
                             addto.bonuses += 750;
                         else
                             addto.bonuses += 500;
-                        if (Teams[0].Total > Teams[1].Total)
+                        if (Teams[NS].Total > Teams[EW].Total)
                             winner = "N/S";
                         else
                             winner = "E/W";
