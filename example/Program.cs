@@ -22,11 +22,8 @@ static class Program
             if (gi == null) gi = server.CreateGame(me.MyID, name + "'s table");
             else server.JoinGame(me.MyID, gi.ID);
             Form window = new BridgeGameType().CreateClientsideGame(me, gi).SetupForm;
-            // A pause in the play may still Invoke on the table: hide it, never dispose it.
-            window.FormClosing += delegate(object sender, FormClosingEventArgs e)
+            window.FormClosing += delegate
             {
-                e.Cancel = true;
-                window.Hide();
                 server.LeaveGame(me.MyID, gi.ID);
                 if (--open == 0) Application.ExitThread();
             };

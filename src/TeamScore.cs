@@ -46,11 +46,13 @@ namespace TelvoNo.GameClient.GameTypes.Bridge {
                 wait = after;
                 this.c = c;
                 t = new System.Threading.Thread(new System.Threading.ThreadStart(run));
+                t.IsBackground = true;
                 t.Start();
             }
             private void run() {
                 System.Threading.Thread.Sleep(wait);
-                c.Invoke(mi);
+                try { c.Invoke(mi); }
+                catch (System.InvalidOperationException) when (c.IsDisposed) { } // the window was closed during the pause
             }
         }
     }

@@ -121,6 +121,20 @@ namespace Bridge.Tests
         }
 
         [Fact]
+        public void ClosingTheWindowInThePlayEndsNothingButTheTable()
+        {
+            Table t = new Table("Ann");
+            t.SitAndStart(2);
+            t.Bid(0, "7NT");
+            t.Proceed();
+            BridgeGame g = t[0];
+            Until(() => g.state == GameState.Playing && g.tp.Tricks[0].played == 1);  // the owner asks for the next card after a pause
+            g.SetupForm.Close();
+            Settle(1000);
+            Assert.True(g.SetupForm.IsDisposed);
+        }
+
+        [Fact]
         public void TheRubberIsScoredRoundByRoundAndANewGameClearsIt()
         {
             Table t = new Table("Ann");

@@ -42,12 +42,7 @@ namespace Bridge.Tests
                 if (Info == null) Info = Server.CreateGame(me.MyID, name + "'s table");
                 else Server.JoinGame(me.MyID, Info.ID);
                 BridgeGame game = (BridgeGame)new BridgeGameType().CreateClientsideGame(me, Info);
-                game.SetupForm.FormClosing += delegate(object sender, FormClosingEventArgs e)
-                {
-                    e.Cancel = true;
-                    game.SetupForm.Hide();
-                    Server.LeaveGame(me.MyID, Info.ID);
-                };
+                game.SetupForm.FormClosing += delegate { Server.LeaveGame(me.MyID, Info.ID); };
                 Games.Add(game);
             }
             Until(() => Games.All(g => g.state == GameState.Setup));
