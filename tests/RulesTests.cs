@@ -98,6 +98,8 @@ namespace Bridge.Tests
             Until(() => g.contract.bid == FourH);
             Assert.Equal(2, g.declarer);
             Assert.NotNull(Button(g.bp, "Click here to proceed"));
+            g.bp.NextBid();  // the owner looks again when a member leaves the table
+            Assert.Single(g.bp.Controls.OfType<System.Windows.Forms.Button>(), b => b.Text == "Click here to proceed");
         }
 
         [Fact]

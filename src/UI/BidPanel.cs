@@ -255,6 +255,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
         {
             bidMsg = msg;
             showHand = false;
+            if (nextPhase != null) nextPhase.Dispose();
             nextPhase = new Button();
             nextPhase.Text = caption;
             nextPhase.Font = fmid;

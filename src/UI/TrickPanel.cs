@@ -260,6 +260,8 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
 
 		void Finish(int buttonState, string caption)
 		{
+			if(nextPhase != null)
+				nextPhase.Dispose();
 			nextPhase = new Button();
 			nextPhase.Text = caption;
 			nextPhase.Font = f;
