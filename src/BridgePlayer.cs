@@ -684,7 +684,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 						}
 						last=i;
 					}
-					if (last>0) return new Card(last, "Last card in short suit");
+					if (last>=0) return new Card(last, "Last card in short suit");
 				}
 				System.Console.WriteLine("Looking for best suit to lead");
 				int best_suit_local = 0;

@@ -125,5 +125,19 @@ namespace Bridge.Tests
             foreach (int card in new[] { threeC, twoD, fiveC, fourC }) g.tp.DoCard(g.tp.Tricks[1].played, card);
             Assert.Equal(3, g.tp.Tricks[1].winning);  // West's five of the led clubs; the diamond is a discard
         }
+
+        [Fact]
+        public void TheComputerLeadsItsShortSuitEvenWhenItsOnlyCardIsTheTwoOfClubs()
+        {
+            BridgeGame g = new Table("Ann")[0];
+            BridgePlayer west = g.Players[3];
+            foreach (int card in new[] { 0, 14, 15, 16, 27, 28, 40, 41 }) west.cards[card] = true;  // C2, D345, H34, S34
+            west.calcLengths();
+            west.ai = new BridgeAI { run_other = 0, cash_winners = 0, lead_short_suit = 100 };
+            g.Players[2].voids[0] = true;  // South has shown out of clubs: the best suit to lead else is hearts
+            g.declarer = 2;
+            g.trumps = 3;
+            Assert.Equal(0, west.GetCard(new Trick(3), west).Value);
+        }
     }
 }
