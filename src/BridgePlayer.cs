@@ -1132,15 +1132,16 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 				for (i = 0; i < 13; i++)
 					if (this.cards [i + j * 13]) {
 						float len = g.MeasureString (Constants.cardnames [i], f).Width;
-						g.DrawString (Constants.cardnames [i], f, new SolidBrush (Constants.suitcols [j]), x + 15 + k * 12 - len / 2, y + j * 15);
+						using (Brush b = new SolidBrush (Constants.suitcols [j])) g.DrawString (Constants.cardnames [i], f, b, x + 15 + k * 12 - len / 2, y + j * 15);
 						if (active) if (suit == -1 || suit == j || this.lengths[suit]==0) {
 							regions[r++] = new ActiveRegion (x + 15 + k * 12 - len / 2, y + j * 15, len, 10, i + j * 13);
-							g.DrawLine (new Pen (Color.Aqua), x + 15 + k * 12 - len / 2, y + 13 + j * 15, x + 15 + k * 12 + len / 2, y + 13 + j * 15);
+							g.DrawLine (Pens.Aqua, x + 15 + k * 12 - len / 2, y + 13 + j * 15, x + 15 + k * 12 + len / 2, y + 13 + j * 15);
 						}
 						k++;
 					}
 			}
-			g.DrawString (this.ToString (), f, new SolidBrush (Color.DarkBlue), x, y - 15);
+			g.DrawString (this.ToString (), f, Brushes.DarkBlue, x, y - 15);
+			f.Dispose ();
 		}
 
 		public override string ToString ()

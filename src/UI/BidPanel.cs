@@ -61,6 +61,7 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
             int w = ClientSize.Width / 10;
             int h = (ClientSize.Height - 15) / 8;
             int ox = ClientSize.Width - 5 * w;
+            Font[] old = { fbig, fmid, fsmall };
             fbig = new Font("Arial", h * 0.3f, FontStyle.Bold);
             fmid = new Font("Arial", h * 0.25f);
             fsmall = new Font("Arial", h * 0.2f);
@@ -78,6 +79,8 @@ namespace TelvoNo.GameClient.GameTypes.Bridge.UI
                 buttons[i].Size = new Size(w, h);
                 buttons[i].Font = fsmall;
             }
+            foreach (Font f in old) // a control keeps its font when given an equal one
+                if (f != null && f != buttons[0].Font && (nextPhase == null || f != nextPhase.Font)) f.Dispose();
             Invalidate();
         }
 
