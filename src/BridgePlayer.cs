@@ -140,8 +140,8 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 				if (b.bids [posn - 2] % 5 == 2) {
 					partner_points += ai.extra_points_NT;
 					if (lengths [longest_suit] <= ai.NT_maxsuitlen) {
-						if (points >= ai.points_responder + ai.jump_bid && b.highest < b.bids [posn - 2] + 10) return new Bid (b.bids [posn - 2] + 10, "Balanced hand, points for 2 level raise in NT"); //3NT
-						if (b.highest < b.bids [posn - 2] + 5 && points >= ai.points_responder + ai.extra_points_NT) {
+						if (points >= ai.points_responder + ai.jump_bid && b.highest < b.bids [posn - 2] + 10 && b.bids [posn - 2] + 10 < BidPanel.bidnames.Length) return new Bid (b.bids [posn - 2] + 10, "Balanced hand, points for 2 level raise in NT"); //3NT
+						if (b.highest < b.bids [posn - 2] + 5 && b.bids [posn - 2] + 5 < BidPanel.bidnames.Length && points >= ai.points_responder + ai.extra_points_NT) {
 							game.DebugLog (1, "raise 1 level NT");
 							return new Bid (b.bids [posn - 2] + 5, "Balanced hand, points for 1 level raise in NT"); //2NT
 						}
@@ -204,10 +204,10 @@ namespace TelvoNo.GameClient.GameTypes.Bridge
 				if (b.highest >= 8 && points + partner_points < ai.pair_points + ai.pair_points_per_level) return new Bid (0, "Not enough points to keep bidding");
 				if (b.highest >= 13 && points + partner_points < ai.pair_points + 2 * ai.pair_points_per_level) return new Bid (0, "Not enough points to keep bidding");
 				if (b.highest != b.bids [posn - 2]) {
-					if (b.bids [posn - 3] != 0 && b.bids [posn - 2] == 0) return new Bid (0, "Partner indicates not enough points to continue by passing");
+					if ((b.bids [posn - 3] != 0 || b.highest - b.bids [posn - 4] >= 5) && b.bids [posn - 2] == 0) return new Bid (0, "Partner indicates not enough points to continue by passing");
 					if (b.bids [posn - 2] == 0 && b.highest - b.bids [posn - 4] < 5) {
 						int have = ai.points_to_bid + ai.points_per_level * BidPanel.getLevel (b.bids [posn - 4]);
-						if (rng.Next (100) < ai.overbid || points >= have - partner_points) return new Bid (b.bids [posn - 4] + 5, "Opponents have pushed us up - keep going!");
+						if (b.bids [posn - 4] + 5 < BidPanel.bidnames.Length && (rng.Next (100) < ai.overbid || points >= have - partner_points)) return new Bid (b.bids [posn - 4] + 5, "Opponents have pushed us up - keep going!");
 						else return new Bid (0, "Not enough points to keep fighting");
 					}
 				}

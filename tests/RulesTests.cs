@@ -9,7 +9,8 @@ namespace Bridge.Tests
 {
     public class RulesTests
     {
-        const int OneH = 5, TwoH = 10, ThreeH = 15, FourH = 20, FourS = 21, ThreeNT = 17, OneD = 4, Pass = 0, Dbl = 1, Redbl = 2;
+        const int OneH = 5, TwoH = 10, ThreeH = 15, FourH = 20, FourS = 21, ThreeNT = 17, OneD = 4, Pass = 0, Dbl = 1, Redbl = 2,
+            OneC = 3, TwoS = 11, SevenC = 33, SevenD = 34, SevenNT = 37;
 
         [Fact]
         public void ContractTricksScoreBelowTheLineOvertricksAboveAndAGameAt100()
@@ -84,6 +85,23 @@ namespace Bridge.Tests
             Until(() => Chat(t[0]).Contains("Invalid bid 4, requesting again"));
             Assert.Equal(OneH, bp.highest);
             Assert.Equal(Pass, bp.bids[4]);
+        }
+
+        [Fact]
+        public void TheComputersBidForTheNextSeatIsOneThatExists()
+        {
+            foreach (int[] bids in new[] {
+                new[] { Pass, Pass, SevenNT, Pass },  // South answers North's 7NT
+                new[] { OneC, Pass, OneD, Pass, OneH, Pass, Pass, TwoS },  // East jumps over South's suit; North passes
+                new[] { OneC, Pass, OneD, Pass, SevenC, Pass, Pass, SevenD } })  // East bids over South's 7C
+            {
+                Table t = new Table("Ann");
+                t.SitAndStart(2);
+                t.Rig(2);  // South, who bids next, has a balanced hand of 37 points
+                BridgeGame g = t[0];
+                for (int i = 0; i < bids.Length; i++) g.bp.DoBid(i, bids[i]);
+                Assert.Matches("^(Pass|[1-7](C|D|H|S|NT)): ", Prompt(g.bp));
+            }
         }
 
         [Fact]
