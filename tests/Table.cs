@@ -25,7 +25,7 @@ namespace Bridge.Tests
         internal readonly LobbyServer Server = new LobbyServer();
         internal readonly List<BridgeGame> Games = new List<BridgeGame>();
         internal GameInfo Info;
-        // What would end the example's process: an exception that nothing caught, as in a pause's Invoke.
+        // What would end the example's process: an exception that nothing caught.
         static readonly List<object> Uncaught = new List<object>();
 
         static Table()
